@@ -81,5 +81,81 @@ namespace Coldre.Testes {
 			R("esperar 0");
 			Assert.Equal(-0.27f, z(), 3);
 		}
+
+		[Fact]
+		public void GuardarMantemOCorpoESacarTrazOPar() {
+			Assert.Equal("Machado@7", R(EspadaEscudoMachado));
+			Assert.Equal("Espada@4,Escudo@6,Machado@7", R(Toque));
+			Assert.Equal("Machado@7", R(Toque));
+			Assert.Equal("Espada Escudo", Maos());
+		}
+
+		[Fact]
+		public void ProximaArmaDaAVolta() {
+			R("dar Espada OneHandedWeapon\ndar Machado OneHandedWeapon\ndar Martelo Tool\nequipar Martelo\nequipar Machado\nequipar Espada");
+			R(DoisToques);
+			Assert.Equal("Machado", Maos());
+			R(DoisToques);
+			Assert.Equal("Martelo", Maos());
+			Assert.Equal("Martelo@4,Machado@7", R(DoisToques));
+			Assert.Equal("Espada", Maos());
+		}
+
+		[Fact]
+		public void UmToqueEsperaAJanelaDoSegundo() {
+			R("dar Espada OneHandedWeapon\nequipar Espada\napertar 0.1\nesperar 0.2");
+			Assert.Equal("Espada", Maos());
+			R("esperar 0.2");
+			Assert.Equal("", Maos());
+			Coldre.DoisToquesTrocam.Value = false;
+			R("apertar 0.1");
+			Assert.Equal("Espada", Maos());
+		}
+
+		[Fact]
+		public void SegurarAlternaOModoUmaVez() {
+			R("dar Espada OneHandedWeapon\ndar Machado OneHandedWeapon\nequipar Machado\nequipar Espada\napertar 2.5\nesperar 0.5");
+			Assert.Equal(Coldre.ModoTrocar, Coldre.Modo.Value);
+			Assert.Contains("Modo do botão = Trocar", File.ReadAllText(Coldre.Modo.ConfigFile.ConfigFilePath));
+			Assert.Equal("Espada", Maos());
+			R(Toque);
+			Assert.Equal("Machado", Maos());
+		}
+
+		[Fact]
+		public void GuardarAoTrocarLigadoEDesligado() {
+			Assert.Equal("Martelo@4,Espada@7", R("dar Espada OneHandedWeapon\ndar Machado OneHandedWeapon\ndar Martelo Tool\nequipar Martelo\nequipar Espada\nequipar Machado"));
+			Coldre.GuardarAoTrocar.Value = false;
+			Assert.Equal("Espada@7", R("equipar Martelo"));
+		}
+
+		[Fact]
+		public void FerramentasSoComAOpcao() {
+			Coldre.FerramentasTambem.Value = false;
+			Assert.Equal("", R("dar Martelo Tool\ndar Espada OneHandedWeapon\nequipar Martelo\nequipar Espada"));
+			Coldre.FerramentasTambem.Value = true;
+			Assert.Equal("Martelo@4", R("equipar Martelo\nequipar Espada"));
+		}
+
+		[Fact]
+		public void ItemLargadoSaiDoCorpoENovaPersonagemComecaDoZero() {
+			Assert.Equal("Arco@3,Espada@4,Escudo@6,Machado@7", R("dar Arco Bow\nequipar Arco\n" + EspadaEscudoMachado + "\n" + Toque));
+			Assert.Equal("Arco@3,Espada@4,Escudo@6", R("largar Machado\nesperar 0"));
+			Assert.DoesNotContain("Machado", Anfitriao.Ossos(a.outro));
+			var nova = new Anfitriao();
+			nova.Executar("esperar 0");
+			Assert.Equal("", Costas.Descrever(nova.jogador));
+		}
+
+		[Fact]
+		public void DesligadoOsExtrasSaemEOBotaoEDoJogo() {
+			R(EspadaEscudoMachado + "\n" + Toque);
+			Coldre.Ativo.Value = false;
+			R("esperar 0");
+			Assert.DoesNotContain("Machado", Anfitriao.Ossos(a.outro));
+			// o jogo saca ao apertar, sem esperar a janela do segundo toque
+			R("apertar 0.05");
+			Assert.Equal("Espada Escudo", Maos());
+		}
 	}
 }
