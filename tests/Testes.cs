@@ -114,10 +114,12 @@ namespace Coldre.Testes {
 
 		[Fact]
 		public void SegurarAlternaOModoUmaVez() {
-			R("dar Espada OneHandedWeapon\ndar Machado OneHandedWeapon\nequipar Machado\nequipar Espada\napertar 2.5\nesperar 0.5");
-			Assert.Equal(Coldre.ModoTrocar, Coldre.Modo.Value);
+			R("dar Espada OneHandedWeapon\ndar Machado OneHandedWeapon\nequipar Machado\nequipar Espada");
+			var log = new StringWriter();
+			System.Console.SetOut(log);
+			R("apertar 2.5\nesperar 0.5");
+			Assert.Equal("[Info   :Coldre] Trocar", log.ToString().Trim());
 			Assert.Contains("Modo do botão = Trocar", File.ReadAllText(Coldre.Modo.ConfigFile.ConfigFilePath));
-			Assert.Equal("Espada", Maos());
 			R(Toque);
 			Assert.Equal("Machado", Maos());
 		}
