@@ -170,6 +170,7 @@ public class Humanoid : Character {
 
 	public void ShowHandItems() {
 		ItemDrop.ItemData dir = m_hiddenRightItem, esq = m_hiddenLeftItem;
+		m_hiddenRightItem = m_hiddenLeftItem = null;
 		if (dir != null) EquipItem(dir);
 		if (esq != null) EquipItem(esq);
 	}
