@@ -9,8 +9,7 @@ namespace Coldre {
 	static class BotaoPatch {
 		private const string Botao = "Hide";
 		private static float inicio, primeiroToque;
-		private static bool alternou;
-		private static bool esperando;
+		private static bool alternou, esperando;
 
 		/// <summary>
 		/// Checks the body each frame, then reads the button before the game does and keeps the game
