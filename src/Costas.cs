@@ -274,7 +274,7 @@ namespace Coldre {
 			public readonly int[] lugar = new int[2];
 			public GameObject dir, esq;
 			public int lugarDir, lugarEsq;
-			public Transform cinturaEsq;
+			public Transform cinturaEsq, paiDir, paiEsq;
 		}
 		// o que cada VisEquipment já desenhou
 		private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<VisEquipment, Desenho> desenhos =
@@ -313,8 +313,8 @@ namespace Coldre {
 				desenhos.Add(__instance, d);
 			}
 
-			Mover(__instance, d, instDir(__instance), z.GetInt(Costas.ChaveDir, 0), ref d.dir, ref d.lugarDir);
-			Mover(__instance, d, instEsq(__instance), z.GetInt(Costas.ChaveEsq, 0), ref d.esq, ref d.lugarEsq);
+			Mover(__instance, d, instDir(__instance), z.GetInt(Costas.ChaveDir, 0), ref d.dir, ref d.lugarDir, ref d.paiDir);
+			Mover(__instance, d, instEsq(__instance), z.GetInt(Costas.ChaveEsq, 0), ref d.esq, ref d.lugarEsq, ref d.paiEsq);
 
 			bool mudou = false;
 			for (int i = 0; i < 2; i++) {
@@ -341,14 +341,16 @@ namespace Coldre {
 
 		/// <summary>
 		/// Moves the game's own instance onto the slot bone. When the game builds a new instance,
-		/// obj differs and the move happens again. With slot 0 the game's placement stays.
+		/// obj differs and the move happens again. With slot 0 it goes back to the game's bone.
 		/// </summary>
-		private static void Mover(VisEquipment v, Desenho d, GameObject obj, int lugar, ref GameObject ultimo, ref int ultimoLugar) {
+		private static void Mover(VisEquipment v, Desenho d, GameObject obj, int lugar, ref GameObject ultimo, ref int ultimoLugar, ref Transform pai) {
 			if (obj == ultimo && lugar == ultimoLugar) return;
+			// o osso em que o jogo pôs a instância nova
+			if (obj != ultimo) pai = obj != null ? obj.transform.parent : null;
 			ultimo = obj;
 			ultimoLugar = lugar;
-			if (obj == null || lugar == 0) return;
-			Transform osso = Junta(v, d, lugar);
+			if (obj == null) return;
+			Transform osso = lugar == 0 ? pai : Junta(v, d, lugar);
 			if (osso != null) obj.transform.SetParent(osso, false);
 		}
 
