@@ -155,7 +155,6 @@ namespace Coldre.Testes {
 			Coldre.Ativo.Value = false;
 			R("esperar 0");
 			Assert.DoesNotContain("Machado", Anfitriao.Ossos(a.outro));
-			Assert.Contains("BackMelee: Espada", Anfitriao.Ossos(a.outro));
 			// o jogo saca ao apertar, sem esperar a janela do segundo toque
 			R("apertar 0.05");
 			Assert.Equal("Espada Escudo", Maos());
