@@ -36,7 +36,7 @@ namespace Exemplo {
 			}
 		}
 
-		private ItemDrop.ItemData Item(string nome) {
+		public ItemDrop.ItemData Item(string nome) {
 			return jogador.GetInventory().GetAllItems().First(i => i.m_dropPrefab.name == nome);
 		}
 

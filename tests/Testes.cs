@@ -34,7 +34,6 @@ namespace Coldre.Testes {
 		}
 
 		private string Maos() { return (a.jogador.GetRightItem() + " " + a.jogador.GetLeftItem()).Trim(); }
-		private ItemDrop.ItemData Item(string nome) { return a.jogador.GetInventory().GetAllItems().First(i => i.ToString() == nome); }
 
 		[Fact]
 		public void CarregaEMantemAsOpcoesNosLimites() {
@@ -61,9 +60,9 @@ namespace Coldre.Testes {
 
 			// com 7 ocupada o machado vai para a 4, e volta para ela sozinho
 			Coldre.Limite.Value = 2;
-			Costas.Distribuir(a.jogador, new[] { Item("Espada"), Item("Machado"), Item("Arco") }.ToList());
+			Costas.Distribuir(a.jogador, new[] { a.Item("Espada"), a.Item("Machado"), a.Item("Arco") }.ToList());
 			Assert.Equal("Machado@4,Espada@7", Costas.Descrever(a.jogador));
-			Costas.Distribuir(a.jogador, new[] { Item("Machado") }.ToList());
+			Costas.Distribuir(a.jogador, new[] { a.Item("Machado") }.ToList());
 			Assert.Equal("Machado@4", Costas.Descrever(a.jogador));
 		}
 
