@@ -148,7 +148,7 @@ namespace Coldre {
 
 			// Index 0 and 1 become the hidden right and left items, and 2 and 3 become the extras.
 			var itens = new ItemDrop.ItemData[4];
-			var pergunta = new int[4];
+			var novosLugares = new int[4];
 			var usados = new List<int>();
 			int n = 0;
 			foreach (var i in lista) {
@@ -157,44 +157,44 @@ namespace Coldre {
 				if (l == 0) continue;
 				usados.Add(l);
 				itens[n] = i;
-				pergunta[n] = l;
+				novosLugares[n] = l;
 				n++;
 			}
 
 			// um item volta para o osso em que ele já estava, se ainda couber
 			usados.Clear();
-			var qualAlvo = new bool[4];
+			var voltou = new bool[4];
 			for (int j = 0; j < n; j++) {
 				int antes = Lembrar(itens[j]);
 				if (antes != 0 && !usados.Contains(antes) && Serve(itens[j], antes, temArco, usados)) {
-					pergunta[j] = antes;
+					novosLugares[j] = antes;
 					usados.Add(antes);
-					qualAlvo[j] = true;
+					voltou[j] = true;
 				}
 			}
 			// Items without a remembered slot take what is still free.
 			for (int j = 0; j < n; j++) {
-				if (qualAlvo[j]) continue;
+				if (voltou[j]) continue;
 				int l = Lugar(itens[j], temArco, usados);
 				if (l != 0) {
-					pergunta[j] = l;
+					novosLugares[j] = l;
 					usados.Add(l);
 				}
 			}
 
-			for (int j = 0; j < n; j++) Lembrar(itens[j], pergunta[j]);
+			for (int j = 0; j < n; j++) Lembrar(itens[j], novosLugares[j]);
 
 			// Nothing is written when items and slots are unchanged, since PorNasCostas rebuilds
 			// the whole visual.
 			bool mudou = itens[0] != Maos.CostasDir(h) || itens[1] != Maos.CostasEsq(h) ||
 				itens[2] != Extras[0] || itens[3] != Extras[1];
-			for (int j = 0; j < 4; j++) if (pergunta[j] != lugares[j]) mudou = true;
+			for (int j = 0; j < 4; j++) if (novosLugares[j] != lugares[j]) mudou = true;
 			if (!mudou) return;
 
 			Extras[0] = itens[2];
 			Extras[1] = itens[3];
-			// pergunta is new on every call, so nothing else shares this array.
-			lugares = pergunta;
+			// novosLugares is made on every call, so nothing else shares this array.
+			lugares = novosLugares;
 			Maos.PorNasCostas(h, itens[0], itens[1]);
 			Publicar(h);
 		}
