@@ -277,8 +277,8 @@ namespace Coldre {
 			public Transform cinturaEsq, paiDir, paiEsq;
 		}
 		// o que cada VisEquipment já desenhou
-		private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<VisEquipment, Desenho> desenhos =
-			new System.Runtime.CompilerServices.ConditionalWeakTable<VisEquipment, Desenho>();
+		private static readonly ConditionalWeakTable<VisEquipment, Desenho> desenhos =
+			new ConditionalWeakTable<VisEquipment, Desenho>();
 
 		private static readonly AccessTools.FieldRef<VisEquipment, ZNetView> vista =
 			AccessTools.FieldRefAccess<VisEquipment, ZNetView>("m_nview");
@@ -302,19 +302,19 @@ namespace Coldre {
 			finally { Encosto.Conferir(__instance); }
 		}
 
-		private static void Desenhar(VisEquipment __instance, ZNetView v) {
+		private static void Desenhar(VisEquipment vis, ZNetView v) {
 			ZDO z = v.GetZDO();
 			Desenho d;
-			if (!desenhos.TryGetValue(__instance, out d)) {
+			if (!desenhos.TryGetValue(vis, out d)) {
 				// Extras only exist once both hidden slots are filled, so two zero keys mean there
 				// is nothing to draw and no cache entry is made.
 				if (z.GetInt(Costas.ChaveDir, 0) == 0 && z.GetInt(Costas.ChaveEsq, 0) == 0) return;
 				d = new Desenho();
-				desenhos.Add(__instance, d);
+				desenhos.Add(vis, d);
 			}
 
-			Mover(__instance, d, instDir(__instance), z.GetInt(Costas.ChaveDir, 0), ref d.dir, ref d.lugarDir, ref d.paiDir);
-			Mover(__instance, d, instEsq(__instance), z.GetInt(Costas.ChaveEsq, 0), ref d.esq, ref d.lugarEsq, ref d.paiEsq);
+			Mover(vis, d, instDir(vis), z.GetInt(Costas.ChaveDir, 0), ref d.dir, ref d.lugarDir, ref d.paiDir);
+			Mover(vis, d, instEsq(vis), z.GetInt(Costas.ChaveEsq, 0), ref d.esq, ref d.lugarEsq, ref d.paiEsq);
 
 			bool mudou = false;
 			for (int i = 0; i < 2; i++) {
@@ -331,12 +331,12 @@ namespace Coldre {
 				d.qualidade[i] = qualidade;
 				d.lugar[i] = lugar;
 				if (hash == 0) continue;
-				Transform osso = Junta(__instance, d, lugar);
+				Transform osso = Junta(vis, d, lugar);
 				// Arguments go by reflection, so their order must match AttachItem's parameters.
-				if (osso != null) d.obj[i] = (GameObject)anexar.Invoke(__instance, new object[] { hash, variante, osso, false, true, qualidade });
+				if (osso != null) d.obj[i] = (GameObject)anexar.Invoke(vis, new object[] { hash, variante, osso, false, true, qualidade });
 			}
 			// The LOD group is refreshed only when objects were replaced.
-			if (mudou && lod != null) lod.Invoke(__instance, null);
+			if (mudou && lod != null) lod.Invoke(vis, null);
 		}
 
 		/// <summary>
@@ -355,8 +355,8 @@ namespace Coldre {
 		}
 
 		// o osso de cada lugar
-		private static Transform Junta(VisEquipment v, Desenho d, int e) {
-			switch (e) {
+		private static Transform Junta(VisEquipment v, Desenho d, int lugar) {
+			switch (lugar) {
 				case Costas.Melee: return v.m_backMelee;
 				case Costas.Duas: return v.m_backTwohandedMelee;
 				case Costas.Arco: return v.m_backBow;
