@@ -48,9 +48,7 @@ namespace Coldre {
 		}
 
 		public static bool EhLocal(Humanoid h) {
-			// The type test comes before the cast, so a non-player Humanoid is rejected rather
-			// than cast.
-			return h != null && h is Player && (Player)h == Player.m_localPlayer;
+			return h != null && h == Player.m_localPlayer;
 		}
 
 		/// <summary>
