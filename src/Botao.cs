@@ -50,7 +50,7 @@ namespace Coldre {
 		}
 
 		/// <summary>
-		/// Guardar: one tap guards and two go to the next weapon. Trocar: the other way round.
+		/// Guardar: one tap puts away and two go to the next weapon. Trocar: the other way round.
 		/// </summary>
 		private static void Agir(Player p, bool dois) {
 			if (dois == (Coldre.Modo.Value == Coldre.ModoGuardar)) Proxima(p);
